@@ -250,7 +250,35 @@ namespace ExcelAutoGraph
 			catch (Exception) { }
 		}
 
+		void Application_SheetActivate(object Sh)
+		{
+			if (exists)
+				myChart.Delete();
+			Worksheet ws = (Worksheet)Sh;
+			myChart = ((ChartObjects)ws.ChartObjects(Type.Missing)).Add(0, 0, 360, 216);
+			theOldChart = myChart.Chart;
+			theOldChart.MouseDown += new ChartEvents_MouseDownEventHandler(theOldChart_MouseDown);
+			theChart = ws.Shapes.Item(myChart.Name);
+			lastSheet = ws.Name;
+			exists = true;
+		}
+
 		#region IDTExtensibility2 Members
+		public void OnConnection(object application, Extensibility.ext_ConnectMode connectMode, object addInInst, ref System.Array custom)
+		{
+			applicationObject = application;
+			addInInstance = addInInst;
+			Application = (Excel.Application)application;
+			toolbar = Application.CommandBars.Add("AutoGraph", Type.Missing, Type.Missing, true);
+			button = (Office.CommandBarButton)toolbar.Controls.Add(Type.Missing, Type.Missing, Type.Missing, Type.Missing, true);
+			button.Caption = "AutoGraph Options";
+			button.Click += new Office._CommandBarButtonEvents_ClickEventHandler(button_Click);
+			toggle = (Office.CommandBarButton)toolbar.Controls.Add(Type.Missing, Type.Missing, Type.Missing, Type.Missing, true);
+			toggle.Caption = "AutoGraph: On";
+			toggle.Click += new Office._CommandBarButtonEvents_ClickEventHandler(toggle_Click);
+			toolbar.Visible = true;
+			Application.SheetSelectionChange += new AppEvents_SheetSelectionChangeEventHandler(Application_SheetSelectionChange);
+		}
 		public void OnDisconnection(Extensibility.ext_DisconnectMode disconnectMode, ref System.Array custom) { }
 		public void OnAddInsUpdate(ref System.Array custom) { }
 		public void OnStartupComplete(ref System.Array custom) { }
