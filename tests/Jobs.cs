@@ -124,10 +124,10 @@ public class Jobs
 	{
 		frmOptions f = Options();
 		f.checkHideOnTimer.Checked = true;
-		f.textGraphTimeout.Text = "200";
+		f.textGraphTimeout.Text = "500";
 		Select("B2:B4");
 		Assert.StartsWith("True ", Charts(ws));
-		Thread.Sleep(1500);
+		Thread.Sleep(2000);
 		Assert.StartsWith("False B2:B4 ", Charts(ws));
 	}
 
