@@ -125,9 +125,11 @@ namespace ExcelAutoGraph
 
 		public bool CanGraph(Range Target)
 		{
+			if (Target.Count < 2)
+				return false;
 			for (int r = 1; r <= Target.Rows.Count; r++)
 				for (int c = 1; c <= Target.Columns.Count; c++)
-					if (Target.Count > 1 && ((Range)Target[r, c]).Value2 is double)
+					if (((Range)Target[r, c]).Value2 is double)
 						return true;
 			return false;
 		}
