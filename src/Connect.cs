@@ -121,7 +121,7 @@ namespace ExcelAutoGraph
 			catch (Exception) { exists = false; Refresh = true; }
 
 			last = Target;
-			try
+			lock (this) try
 			{
 				Worksheet ws = (Worksheet)Application.ActiveSheet;
 				if (TurnedOn && Options.CanGraph(Target))
@@ -209,7 +209,7 @@ namespace ExcelAutoGraph
 			{
 				Thread.Sleep(1);
 				last.Select();
-				if (visible)
+				lock (this) if (visible)
 				{
 					visible = false;
 					theChart.Visible = Office.MsoTriState.msoFalse;
