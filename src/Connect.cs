@@ -86,9 +86,8 @@ namespace ExcelAutoGraph
 		{
 			if (Options == null)
 				Options = new frmOptions();
-			frmOptions f = Options;
-			f.Visible = true;
-			f.Activate();
+			Options.Visible = true;
+			Options.Activate();
 			Options.Show();
 		}
 
@@ -131,7 +130,7 @@ namespace ExcelAutoGraph
 						// Rebuild on first use, after a sheet change, or when Refresh is set; if
 						// the activation call throws, Refresh stays true and the next selection
 						// retries.
-						if (lastSheet == "" || lastSheet.CompareTo(((Worksheet)Application.ActiveSheet).Name) != 0 || Refresh)
+						if (lastSheet == "" || lastSheet.CompareTo(ws.Name) != 0 || Refresh)
 						{
 							Application_SheetActivate(Sh);
 							Refresh = false; Target.Select();
@@ -197,7 +196,7 @@ namespace ExcelAutoGraph
 				try
 				{
 					// The hide work runs on a new thread so the mouse-down handler returns first.
-					Thread del = new Thread(new ThreadStart(delt)); del.Start();
+					Thread t = new Thread(new ThreadStart(delt)); t.Start();
 				}
 				catch (Exception)
 				{ }
