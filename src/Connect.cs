@@ -142,7 +142,7 @@ namespace ExcelAutoGraph
 					float left = Options.GetLeft(Target);
 					// This call has no local catch: if it fails, the outer catch skips placing and
 					// showing the chart.
-					myChart.Chart.SetSourceData(Target, Options.getGraphType(Target));
+					myChart.Chart.SetSourceData(Target, Options.getPlotBy(Target));
 					try
 					{
 						// A chart type the data cannot take is ignored, leaving the type already

@@ -134,7 +134,7 @@ namespace ExcelAutoGraph
 			return false;
 		}
 
-		public XlRowCol getGraphType(Range Target)
+		public XlRowCol getPlotBy(Range Target)
 		{
 			if (radioDataAuto.Checked)
 				return Target.Columns.Count > Target.Rows.Count ? XlRowCol.xlRows : XlRowCol.xlColumns;

@@ -165,6 +165,6 @@ public class Jobs
 		frmOptions f = new frmOptions();
 		Cells("C2").Value2 = "text";
 		Assert.Equal(new object[] { XlRowCol.xlRows, XlChartType.xlLine, false },
-			new object[] { f.getGraphType(Cells("B2:D2")), f.getChartType(Cells("B2:N2")), f.CanGraph(Cells("C2:C3")) });
+			new object[] { f.getPlotBy(Cells("B2:D2")), f.getChartType(Cells("B2:N2")), f.CanGraph(Cells("C2:C3")) });
 	}
 }
