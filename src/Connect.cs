@@ -325,7 +325,7 @@ namespace ExcelAutoGraph
 
 		public void Save()
 		{
-			// This path and the one in Save are relative, so they resolve against the process's
+			// This path and the one in Load are relative, so they resolve against the process's
 			// current directory.
 			if (!System.IO.Directory.Exists("ExcelAutoGraph"))
 				System.IO.Directory.CreateDirectory("ExcelAutoGraph");
@@ -407,7 +407,7 @@ namespace ExcelAutoGraph
 				o.useSize = bool.Parse(reader.ReadLine());
 				o.sizeText = reader.ReadLine();
 			}
-			catch (Exception) { };
+			catch (Exception) { }
 			reader.Close();
 			return o;
 		}
